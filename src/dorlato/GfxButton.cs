@@ -8,6 +8,14 @@ namespace dorlato
 		public Image imgNormal;
     protected Image imgPressed;
 
+		public GfxButton(Image normal, Image pressed, int posX, int posY, Color colTransparent)
+		{
+			imgNormal = normal;
+			imgPressed = pressed;
+			rectBounds = new Rectangle(posX, posY, normal.Width, normal.Height);
+			attrImage.SetColorKey(colTransparent, colTransparent);
+		}
+
 		public override void Paint(Graphics gfx)
 		{
       if (!gyVisible) return;

@@ -68,6 +68,7 @@ namespace dorlato
     public int Top
     {
       get { return rectBounds.Top;  }
+      set { rectBounds.Y = value; }
     }
 
     public int Bottom
@@ -78,6 +79,7 @@ namespace dorlato
     public int Left
     {
       get { return rectBounds.Left; }
+      set { rectBounds.X = value; }
     }
 
     public int Right

@@ -34,6 +34,14 @@ namespace dorlato
 		private System.Windows.Forms.Panel pnlMark;
 		private System.Windows.Forms.ComboBox cboCard;
 
+		public frmPicSel()
+		{
+			InitializeComponent();
+			FillCombo();
+			// Two thumbnails side by side in the content panel
+			xPicSize = new Rectangle(0, 0, 100 * dorlatoUtil.HiResFactor, 75 * dorlatoUtil.HiResFactor);
+		}
+
 		protected override void Dispose( bool disposing )
 		{
 			base.Dispose(disposing);

@@ -355,7 +355,7 @@ namespace dorlato
 			CSIDL_WINDOWS			= 0x0024,			// Windows directory
 		}
 
-		[DllImport("CoreDll", EntryPoint="SHGetSpecialFolderPath")]
+		[DllImport("CoreDll", EntryPoint="SHGetSpecialFolderPath", CharSet = CharSet.Unicode)]
 		static extern Int32 SHGetSpecialFolderPath (
 			Int32 hWndOwner,
 			string pcPath,
@@ -1216,7 +1216,7 @@ namespace dorlato
 			string sSubKey = "CLSID\\" + sbKey.ToString();
 
 			// still not in the registry, create a new entry and mark it as trial version
-			RegistryKey regkey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(sSubKey);
+			Microsoft.Win32.RegistryKey regkey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(sSubKey);
 			if (regkey != null)
 			{
 				string sKey = (string)regkey.GetValue("");

@@ -391,7 +391,7 @@ namespace visCrypt
 			FileStream InFile = null;
 			FileStream OutFile = null;
 
-			if (!IsCryptable(sPath + sFile, gsExclude))
+			if (!IsCryptable(sInFile, gsExclude))
 			{
                 dorlatoUtil.MsgBoxErr(dorlatoLocalization.Get("FileCryptor", "NoEmptyFileEncrypt"));
                 return "";
