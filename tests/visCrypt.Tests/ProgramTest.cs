@@ -22,6 +22,8 @@ namespace visCrypt.Tests
 		protected readonly string sTempDir;
 		protected readonly List<string> lstMessages = new List<string>();
 		protected DialogResult xAnswer = DialogResult.OK;
+		private Type xHookForm;
+		private Action<Form> xFormHook;
 		private readonly Dictionary<PropertyInfo, object> dicSaved = new Dictionary<PropertyInfo, object>();
 		private readonly Timer tAnswer = new Timer();
 
@@ -40,6 +42,8 @@ namespace visCrypt.Tests
 			Config.ConfFile = sTempDir + "\\visCrypt.conf";
 			Config.LogFile = sTempDir + "\\visCrypt.log";
 			Config.ExecuteOnDecrypt = false;
+			Config.EnableLogging = false;
+			Config.ShowFolderStructure = Config.ShowEncryptedFiles = Config.ShowDecryptedFiles = true;
 			Config.DeleteOrgFileAfterCrypt = true;
 
 			// message boxes run a modal loop, in which this timer answers them
@@ -49,7 +53,17 @@ namespace visCrypt.Tests
 				foreach (Form frm in Application.OpenForms.Cast<Form>().ToArray())
 				{
 					FieldInfo fi = frm.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-					if (fi == null) continue;
+					if (fi == null)
+					{
+						if (xFormHook != null && frm.Visible && xHookForm.IsInstanceOfType(frm))
+						{
+							// once, and after the tick, so that message boxes it opens get answered
+							Action<Form> xHook = xFormHook;
+							xFormHook = null;
+							frm.BeginInvoke((MethodInvoker)delegate { xHook(frm); });
+						}
+						continue;
+					}
 					lstMessages.Add((string)fi.GetValue(frm));
 					frm.DialogResult = xAnswer;
 					frm.Close();
@@ -68,6 +82,15 @@ namespace visCrypt.Tests
 			foreach (string sFile in Directory.GetFiles(sTempDir, "*", SearchOption.AllDirectories))
 				File.SetAttributes(sFile, FileAttributes.Normal);
 			Directory.Delete(sTempDir, true);
+		}
+
+		/// <summary>
+		/// Runs the action once on the next visible form of type T while a message loop runs.
+		/// </summary>
+		protected void OnForm<T>(Action<T> xAction) where T : Form
+		{
+			xHookForm = typeof(T);
+			xFormHook = delegate(Form frm) { xAction((T)frm); };
 		}
 
 		protected static T Field<T>(object obj, string sName)
