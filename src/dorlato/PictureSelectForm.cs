@@ -477,7 +477,7 @@ namespace dorlato
 			try
 			{
 				Cursor.Current = Cursors.WaitCursor;
-				xRawImage = new Bitmap(sFile);
+				xRawImage = new Bitmap(File.OpenRead(sFile));
 				Cursor.Current = Cursors.Default;
 				if (this.xRawImage!=null)
 				{

@@ -895,7 +895,8 @@ namespace dorlato
                     }
                     try
                     {
-                        picVisDoor.Image = new Bitmap(sFilename);
+                        // drawn from a 32 bpp copy: Mono's PictureBox shows no 24 bpp picture
+                        picVisDoor.Image = new Bitmap(new Bitmap(File.OpenRead(sFilename)));
                         lVisDoorSize = fi.Length;
                         abVisDoorStream = new byte[lVisDoorSize];
 
@@ -932,7 +933,7 @@ namespace dorlato
             {
                 System.IO.MemoryStream stream = new System.IO.MemoryStream(abVisDoorStream, 0, (int)lVisDoorSize, false);
 
-                picVisDoor.Image = new Bitmap(stream);
+                picVisDoor.Image = new Bitmap(new Bitmap(stream));
             }
         }
         private void ScalePanelScrollbars()
