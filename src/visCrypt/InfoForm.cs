@@ -75,6 +75,7 @@ namespace visCrypt
 			this.txtHelp.Multiline = true;
 			this.txtHelp.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
 			this.txtHelp.Size = new System.Drawing.Size(240, 216);
+			this.txtHelp.TabStop = false;
 			this.txtHelp.Text = "";
 			this.txtHelp.GotFocus += new System.EventHandler(this.txtHelp_GotFocus);
 			// 

@@ -74,6 +74,36 @@ namespace visCrypt.Tests
 		}
 
 		[Fact]
+		public void AFolderArgumentIsEncryptedWholeAfterTheLogin()
+		{
+			DefineTextPassword(new frmLogin(null), PASSWORD);
+			string sFile = MakeFile("a.txt", 100);
+			Directory.CreateDirectory(Path.Combine(sTempDir, "sub"));
+			string sSubFile = MakeFile("sub/b.txt", 200);
+			frmMain frm = new frmMain(sTempDir);
+			OnForm<frmLogin>(frmShown => EnterLogin(frmShown, PASSWORD));
+
+			Application.Run(frm);
+
+			Assert.True(File.Exists(sFile + ".VCY"));
+			Assert.True(File.Exists(sSubFile + ".VCY"));
+			Assert.False(File.Exists(sSubFile));
+		}
+
+		[Fact]
+		public void ACancelledFolderRunLeavesTheFiles()
+		{
+			string sFile = MakeFile("a.txt", 100);
+			frmMain frm = LoggedInMain();
+			frm.glCancelEncryption = true;
+
+			frm.DirectoryCrypt(sTempDir, Field<frmLogin>(frm, "xLogin").GetCryptPassword(), frm, true, true);
+
+			Assert.True(File.Exists(sFile));
+			Assert.False(File.Exists(sFile + ".VCY"));
+		}
+
+		[Fact]
 		public void TheMenuEncryptsDecryptsFilesAndFolders()
 		{
 			MakeFile("a.txt", 1000);
@@ -106,11 +136,15 @@ namespace visCrypt.Tests
 			{
 				Field<NumericUpDown>(frmShown, "numFontsize").Value = 11;
 				Field<CheckBox>(frmShown, "chkEnableLogging").Checked = true;
+				Field<ComboBox>(frmShown, "cboShutdown").SelectedIndex = 1;
 				frmShown.Menu.MenuItems[0].PerformClick();
 			});
 			MenuEntry(frm, "miSettings").PerformClick();
 			Assert.Equal(11, Field<ListView>(frm, "lvwFiles").Font.Size);
 			Assert.True(Config.EnableLogging);
+			Timer tShutdown = Field<Timer>(frm, "tShutdown");
+			Assert.True(tShutdown.Enabled);
+			Assert.Equal(60000, tShutdown.Interval);
 
 			Config.ShowDecryptedFiles = false;
 			Config.ShowFolderStructure = false;
