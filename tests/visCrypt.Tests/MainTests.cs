@@ -156,6 +156,31 @@ namespace visCrypt.Tests
 		}
 
 		[Fact]
+		public void LogAndFileInfoShowTheirData()
+		{
+			Config.EnableLogging = true;
+			MakeFile("a.txt", 2048);
+			frmMain frm = LoggedInMain();
+			string sLog = "", sSize = "";
+			OnForm<frmLog>(frmShown =>
+			{
+				sLog = Field<TextBox>(frmShown, "txtLog").Text;
+				frmShown.Menu.MenuItems[0].PerformClick();
+			});
+			MenuEntry(frm, "miLog").PerformClick();
+			Select(frm, "a.txt");
+			OnForm<frmFileinfo>(frmShown =>
+			{
+				sSize = Field<Label>(frmShown, "lblSizeValue").Text;
+				frmShown.Menu.MenuItems[0].PerformClick();
+			});
+			MenuEntry(frm, "miFileinfo").PerformClick();
+
+			Assert.Contains("Login successful", sLog);
+			Assert.EndsWith(" (2048 Byte)", sSize);
+		}
+
+		[Fact]
 		public void ChangingThePasswordKeepsTheFileKey()
 		{
 			string sFile = MakeFile("old.txt", 500);
