@@ -21,6 +21,13 @@ namespace dorlato
 			imgButton = dorlatoUtil.LoadImageRes(imageName);
 		}
 
+		// the second of two quick taps is a double click, and it is a press of the button too
+		protected override void OnDoubleClick(EventArgs e)
+		{
+			base.OnDoubleClick(e);
+			OnClick(e);
+		}
+
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			if (imgButton != null)

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -91,11 +92,16 @@ namespace visCrypt.Tests
 			TextBox txtVerify = Field<TextBox>(frm.myVkPanel, "txtVerify");
 			foreach (string sButton in new[] { "btnFour", "btnTwo", "btnClear", "btnSeven" })
 				Invoke(Field<ButtonEx>(frm.myVkPanel, sButton), "OnClick", System.EventArgs.Empty);
-			txtVerify.Text = "47";
+			// a second quick tap on 7: the window system sends a double click and the release
+			ButtonEx btnSeven = Field<ButtonEx>(frm.myVkPanel, "btnSeven");
+			foreach (int nMsg in new[] { 0x0203, 0x0202 })
+				Invoke(btnSeven, "WndProc", Message.Create(btnSeven.Handle, nMsg, (IntPtr)1, (IntPtr)0x00050005));
+			Assert.Equal("477", Field<TextBox>(frm.myVkPanel, "txtDefine").Text);
+			txtVerify.Text = "477";
 			frm.Menu.MenuItems[0].PerformClick();
 
-			Assert.Equal("47", frm.GetLoginPassword());
-			Assert.True(LoginFromFile().myVkPanel.PasswordOK("47"));
+			Assert.Equal("477", frm.GetLoginPassword());
+			Assert.True(LoginFromFile().myVkPanel.PasswordOK("477"));
 			Assert.Equal(vkBase.tPWDMode.pmPIN, LoginFromFile().myVkPanel.PWDMode);
 		}
 	}
