@@ -148,7 +148,7 @@ namespace visCrypt
 			if (sWindir.LastIndexOf("\\") == sWindir.Length - 1)
 				sWindir = sWindir.Substring(0, sWindir.Length - 1);
 
-			if (sNames == sExclude)
+			if (sExclude != null && Path.GetFullPath(sNames) == Path.GetFullPath(sExclude))
 				return false;
 
 			if ((sNames.ToUpper().IndexOf(sWindir) >= 0) || (sNames.Length < 2))
@@ -393,7 +393,7 @@ namespace visCrypt
 
 			if (!IsCryptable(sInFile, gsExclude))
 			{
-                dorlatoUtil.MsgBoxErr(dorlatoLocalization.Get("FileCryptor", "NoEmptyFileEncrypt"));
+                dorlatoUtil.MsgBoxErr(String.Format(dorlatoLocalization.Get("FileCryptor", "NoEmptyFileEncrypt"), sFile));
                 return "";
 			}
 

@@ -76,7 +76,10 @@ namespace visCrypt.Tests
 		[Fact]
 		public void AFolderArgumentIsEncryptedWholeAfterTheLogin()
 		{
+			// the settings file's path in the device's form, the argument with '/'
+			Config.ConfFile = sTempDir.Replace('/', '\\') + "\\visCrypt.conf";
 			DefineTextPassword(new frmLogin(null), PASSWORD);
+			byte[] abConf = File.ReadAllBytes(Config.ConfFile);
 			string sFile = MakeFile("a.txt", 100);
 			Directory.CreateDirectory(Path.Combine(sTempDir, "sub"));
 			string sSubFile = MakeFile("sub/b.txt", 200);
@@ -88,6 +91,9 @@ namespace visCrypt.Tests
 			Assert.True(File.Exists(sFile + ".VCY"));
 			Assert.True(File.Exists(sSubFile + ".VCY"));
 			Assert.False(File.Exists(sSubFile));
+			Assert.Equal(abConf, File.ReadAllBytes(Config.ConfFile));
+			Assert.False(File.Exists(Config.ConfFile + ".VCY"));
+			Assert.Contains("The file visCrypt.conf is empty or may not be encrypted.", lstMessages);
 		}
 
 		[Fact]
