@@ -457,6 +457,16 @@ namespace visCrypt
 			FillList();
 		}
 
+		/// <summary>
+		/// Shows a form that ends itself with Hide(). It is closed as it hides: only a modal form
+		/// that is closed gives the other forms their input back.
+		/// </summary>
+		private static void ShowModal(Form frm)
+		{
+			frm.VisibleChanged += delegate { if (!frm.Visible) frm.Close(); };
+			frm.ShowDialog();
+		}
+
 		private void RestartShutdownTimer()
 		{
 			tShutdown.Enabled = false;
@@ -541,17 +551,17 @@ namespace visCrypt
 		{
 			MyListViewItem xItem = SelectedFile();
 			if (xItem != null)
-				new frmFileinfo(xItem.sPath).ShowDialog();
+				ShowModal(new frmFileinfo(xItem.sPath));
 		}
 
 		private void miLog_Click(object sender, System.EventArgs e)
 		{
-			new frmLog().ShowDialog();
+			ShowModal(new frmLog());
 		}
 
 		private void miSettings_Click(object sender, System.EventArgs e)
 		{
-			new frmSettings().ShowDialog();
+			ShowModal(new frmSettings());
 			FillList();
 			RestartShutdownTimer();
 		}

@@ -146,6 +146,7 @@ namespace visCrypt.Tests
 				frmShown.Menu.MenuItems[0].PerformClick();
 			});
 			MenuEntry(frm, "miSettings").PerformClick();
+			Assert.True(frm.Enabled);
 			Assert.Equal(11, Field<ListView>(frm, "lvwFiles").Font.Size);
 			Assert.True(Config.EnableLogging);
 			Timer tShutdown = Field<Timer>(frm, "tShutdown");
@@ -174,6 +175,7 @@ namespace visCrypt.Tests
 				frmShown.Menu.MenuItems[0].PerformClick();
 			});
 			MenuEntry(frm, "miLog").PerformClick();
+			Assert.True(frm.Enabled);
 			Select(frm, "a.txt");
 			OnForm<frmFileinfo>(frmShown =>
 			{
@@ -181,9 +183,12 @@ namespace visCrypt.Tests
 				frmShown.Menu.MenuItems[0].PerformClick();
 			});
 			MenuEntry(frm, "miFileinfo").PerformClick();
+			Assert.True(frm.Enabled);
+			MenuEntry(frm, "miEncrypt").PerformClick();
 
 			Assert.Contains("Login successful", sLog);
 			Assert.EndsWith(" (2048 Byte)", sSize);
+			Assert.Contains("a.txt.VCY", ListedNames(frm));
 		}
 
 		[Fact]
