@@ -74,8 +74,8 @@ namespace visCrypt
 
 		public void DockBottom()
 		{
-            Location = new System.Drawing.Point(0, this.Parent.Height - this.Height);
-			Width = this.Parent.Width;
+            Location = new System.Drawing.Point(0, this.Parent.ClientSize.Height - this.Height);
+			Width = this.Parent.ClientSize.Width;
 			pbProgress.Bounds = new System.Drawing.Rectangle(0, 0, this.Width - iButtonWidth, this.Height / 2);
 			lblFilename.Bounds = new System.Drawing.Rectangle(0, this.Height / 2, this.Width - iButtonWidth, this.Height  - this.Height / 2 );
 		}

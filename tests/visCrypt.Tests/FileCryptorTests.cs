@@ -75,6 +75,19 @@ namespace visCrypt.Tests
 		}
 
 		[Fact]
+		public void TheProgressLiesAtTheBottomOfTheFormsClientArea()
+		{
+			frmLogin frm = LoggedIn();
+			frm.Show();
+			FileCryptor xCrypt = new FileCryptor(frm.GetCryptPassword(), frm, Config.ConfFile, frm.GetCryptIdentifier());
+
+			xCrypt.DockBottom();
+
+			Assert.True(frm.ClientRectangle.Contains(xCrypt.Bounds));
+			Assert.Equal(frm.ClientSize.Height, xCrypt.Bottom);
+		}
+
+		[Fact]
 		public void PasswordIsCheckedAgainstTheSettingsFile()
 		{
 			frmLogin frm = LoggedIn();
