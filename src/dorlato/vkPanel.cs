@@ -535,7 +535,7 @@ namespace dorlato
             string sBuffer = "";
 
             sBuffer = sPWD.TrimEnd();
-            sBuffer = sBuffer.PadRight(vkBaseInstance.MaxAlphaPwdLen, ' ');
+            sBuffer = sBuffer.PadRight(vkBaseInstance.MaxAlphaPwdLen, ' ').Substring(0, vkBaseInstance.MaxAlphaPwdLen);
             return sBuffer;
         }
 

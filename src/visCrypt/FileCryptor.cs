@@ -18,7 +18,7 @@ namespace visCrypt
         [DllImport(dllfile)]
         public static extern int Decrypt(byte[] abData, int iBlockCount, byte[] abKey);
 
-        [DllImport(dllfile)]
+        [DllImport(dllfile, SetLastError = true)]
         public static extern IntPtr GetFileHandle(string sFile);
 
         [DllImport(dllfile)]
@@ -53,7 +53,7 @@ namespace visCrypt
             this.Parent = frmParent;
             sPassword = Password.PadRight(iPasswordLength, ' ');
             abPassword = new byte[iPasswordLength];
-            for (int i = 0; i < sPassword.Length; i++)
+            for (int i = 0; i < iPasswordLength; i++)
             {
                 abPassword[i] = (byte)sPassword[i];
             }

@@ -136,7 +136,7 @@ namespace visCrypt
 
 		private void txtHelp_GotFocus(object sender, System.EventArgs e)
 		{
-			miOK_Click(null, null);
+			this.Focus();
 		}
 
 		private void imgLogo_Click(object sender, System.EventArgs e)

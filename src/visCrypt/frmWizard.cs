@@ -72,6 +72,8 @@ namespace visCrypt
 		protected override void Dispose( bool disposing )
 		{
 			base.Dispose( disposing );
+			if (disposing)
+				bmpCircle.Dispose();
 		}
 
 		#region Windows Form Designer generated code
@@ -269,6 +271,7 @@ namespace visCrypt
 
 			// Set setting editing controls with information from visKey
 			numCellSize.Value = xVkInfo.nCellSize;
+			numCellSize_ValueChanged(null, null);
 			chkClickHint.Checked = (xVkInfo.yClickHint == 1);
 			chkFastLogin.Checked = (xVkInfo.yFastLogin == 1);
 			chkClickSound.Checked = (xVkInfo.yClickSound == 1);

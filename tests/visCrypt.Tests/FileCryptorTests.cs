@@ -94,6 +94,12 @@ namespace visCrypt.Tests
 
 			Assert.True(frm.myVkPanel.PasswordOK(PASSWORD));
 			Assert.False(frm.myVkPanel.PasswordOK("secret2"));
+
+			// a password longer than the settings file's block is read back as it was written
+			string sLong = "abcdefghij0123456789abcdefghij0123456789";
+			DefineTextPassword(new frmLogin(null), sLong);
+			frm.RefreshVkData();
+			Assert.True(frm.myVkPanel.PasswordOK(sLong));
 		}
 	}
 }

@@ -184,6 +184,16 @@ namespace visCrypt.Tests
 			});
 			MenuEntry(frm, "miFileinfo").PerformClick();
 			Assert.True(frm.Enabled);
+			bool yOpen = false;
+			OnForm<InfoForm>(frmShown =>
+			{
+				// a tap on the help text, to scroll it
+				Field<TextBox>(frmShown, "txtHelp").Focus();
+				yOpen = frmShown.Visible;
+				frmShown.Menu.MenuItems[0].PerformClick();
+			});
+			MenuEntry(frm, "miInfo").PerformClick();
+			Assert.True(yOpen);
 			MenuEntry(frm, "miEncrypt").PerformClick();
 
 			Assert.Contains("Login successful", sLog);
