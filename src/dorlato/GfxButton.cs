@@ -28,7 +28,7 @@ namespace dorlato
 				img = imgPressed;
 			else
 				img = imgNormal;
-			gfx.DrawImage(new Bitmap(img), rectBounds, 0, 0, rectBounds.Width, rectBounds.Height, GraphicsUnit.Pixel, attrImage);
+			gfx.DrawImage(img, rectBounds, 0, 0, rectBounds.Width, rectBounds.Height, GraphicsUnit.Pixel, attrImage);
 		}
 	}
 }

@@ -44,6 +44,8 @@ namespace dorlato
             // second dispose pass.
             gyIsDisposed = true;
             gxDefaultBrush.Dispose();
+            if (imgDoubleBuffer != null)
+                imgDoubleBuffer.Dispose();
             base.Dispose(disposing);
         }
 
@@ -138,7 +140,7 @@ namespace dorlato
                 // old bitmap is released.
                 if (imgDoubleBuffer != null)
                     imgDoubleBuffer.Dispose();
-                imgDoubleBuffer = new Bitmap(Width, Height);
+                imgDoubleBuffer = new Bitmap(Math.Max(Width, 1), Math.Max(Height, 1));
             }
         }
 
@@ -226,6 +228,7 @@ namespace dorlato
             if (ctlCurrent != null)
             {
                 ctlCurrent.HandleMouseUp(e.X, e.Y);
+                ctlCurrent = null;
             }
         }
     }

@@ -64,7 +64,7 @@ namespace dorlato
 				Pen pen = new Pen(colBorder);
 				gfx.DrawRectangle(pen, rectBounds);
 				pen.Dispose();
-        gfx.DrawImage(img, new Rectangle(rectBounds.X + gnBorderWidth, rectBounds.Y + gnBorderWidth, rectBounds.Width, rectBounds.Height), 0, 0, rectBounds.Width, rectBounds.Height, GraphicsUnit.Pixel, attrImage);
+        gfx.DrawImage(img, new Rectangle(rectBounds.X + gnBorderWidth, rectBounds.Y + gnBorderWidth, img.Width, img.Height), 0, 0, img.Width, img.Height, GraphicsUnit.Pixel, attrImage);
 			}
 		}
 	}

@@ -142,16 +142,17 @@ namespace dorlato
 			// iPictureCount never exceeds 500.
 			sFiles = new string[500];
 			FindPictures(gsRootDir, sFiles, ref iPictureCount);
+			xPictures = new PictureSelectBox[iPictureCount];
 			if (iPictureCount>0)
 			{
-				xPictures = new PictureSelectBox[iPictureCount];
 				// Starting the counter 100 below iWait makes the first tick hit a multiple of
 				// iWait, so the first thumbnail loads after one 100 ms interval instead of a full
 				// second.
 				iTimer = iWait-100;
 				tLoader.Interval = 100;
-				// The handler is already attached in InitializeComponent, so each call adds
-				// another subscription and the tick handler then runs once per subscription.
+				// The handler is already attached in InitializeComponent; it is detached first so
+				// that it stays attached once and runs once per tick.
+				tLoader.Tick -= new EventHandler(tLoader_Tick);
 				tLoader.Tick += new EventHandler(tLoader_Tick);
 				tLoader.Enabled = true;
 			}
@@ -286,7 +287,7 @@ namespace dorlato
 			{
 				// A second click on the picture that is already selected acts as Select and closes
 				// the form.
-				if (xSelected.sFullname==((PictureSelectBox)sender).sFullname)
+				if (xSelected==sender)
 					this.miSelect_Click(this, null);
 			}
 
@@ -346,7 +347,7 @@ namespace dorlato
 			{
 
 				// Load image to array
-				if (sFiles[iPicturePos] != null)
+				if (iPicturePos < sFiles.Length && sFiles[iPicturePos] != null)
 				{
 					sFname = sFiles[iPicturePos];
 					sName  = sFname.Substring(sFname.LastIndexOf(@"\")+1, sFname.Length - sFname.LastIndexOf(@"\")-1);
@@ -429,10 +430,10 @@ namespace dorlato
 			// Source is more wide => leave some space on left border
 			else if (iSourceRel>iRawRel)
 			{
-				// Raw ratio above iZoom means a landscape source; below means portrait. The scaled
-				// width is taken from the matching side.
+				// The picture fills the full height, so its width is the height times its ratio,
+				// for landscape and portrait sources alike.
 				if (iRawRel>iZoom)
-					iLeft = xPicSize.Width * iZoom / iRawRel;
+					iLeft = xPicSize.Height * iRawRel / iZoom;
 				else
 					iLeft = xPicSize.Height * iRawRel / iZoom;
 				int iStart = (xPicSize.Width - iLeft)/2;

@@ -174,13 +174,12 @@ namespace dorlato
                     {
                         ++i; // skip this char
                         sCurrentSection = ReadTextUntil(literalText, ref i, ']');
-                        xSection = new Hashtable();
-                        // Adding a section name a second time throws because Hashtable.Add rejects
-                        // duplicate keys.
-                        gxSection.Add(sCurrentSection, xSection);
-                        // Handles a section with no keys directly followed by another; this
-                        // indexes past the end if ']' is the last character.
-                        if (literalText[i] == '[') continue;
+                        // A section name given a second time goes on with the keys read before.
+                        xSection = gxSection.ContainsKey(sCurrentSection) ? (Hashtable)gxSection[sCurrentSection] : new Hashtable();
+                        gxSection[sCurrentSection] = xSection;
+                        // Handles a section with no keys directly followed by another, or by the
+                        // end of the text.
+                        if (i < literalText.Length && literalText[i] == '[') continue;
                     }
                     if (xSection != null)
                     {
@@ -221,15 +220,17 @@ namespace dorlato
                         }
 
                         // array or pure string value
+                        if (i >= literalText.Length)
+                            break;
                         if (literalText[i] == '{')
                         {
                             ++i;
-                            xSection.Add(key, ReadStringArray(literalText, ref i));
+                            xSection[key] = ReadStringArray(literalText, ref i);
                         }
                         else if (literalText[i] == '"')
                         {
                             ++i;
-                            xSection.Add(key, ReadStringValue(literalText, ref i));
+                            xSection[key] = ReadStringValue(literalText, ref i);
                         }
 
                         if (xSubSection != null) 
@@ -274,7 +275,7 @@ namespace dorlato
                 }
                 if (xSection == null)
                     return "";
-                string sValue = (string)xSection[key];
+                string sValue = xSection[key] as string;
                 if (sValue != null)
                     return sValue;
             }
@@ -337,7 +338,7 @@ namespace dorlato
                 return;
 
             // localize object control caption
-            if (Object is Control)
+            if (Object is Control && xSection.ContainsKey(Object.GetType().Name))
                 ((Control)Object).Text = (string)xSection[Object.GetType().Name];
 
             // localize fields knowing appropriate string (key) is in file

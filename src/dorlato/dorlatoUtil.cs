@@ -377,6 +377,9 @@ namespace dorlato
 			ProcessInfo pi
 			);
 
+		[DllImport("coredll.dll")]
+		static extern bool CloseHandle(IntPtr hObject);
+
 		[DllImport("coredll", EntryPoint="SendMessage")]
 		static extern int SendMessage(
 			IntPtr hWnd, 
@@ -1048,10 +1051,10 @@ namespace dorlato
 
 		public static string ExtractPattern(string sText, string sStartPattern, string sEndPattern, bool yReturnPatterns)
 		{
-			// Searches for the end pattern from the start of the text, not after the start
-			// pattern, so an end pattern that first occurs before the start pattern gives "".
+			// Searches for the end pattern after the start pattern, so an end pattern that also
+			// occurs before it, or equals it, does not end the text.
 			int nStart	= sText.IndexOf(sStartPattern);
-			int nLen	= sText.IndexOf(sEndPattern);
+			int nLen	= nStart < 0 ? -1 : sText.IndexOf(sEndPattern, nStart + sStartPattern.Length);
 
 			if (nStart >= 0 && nLen > nStart)
 			{
@@ -1493,7 +1496,7 @@ namespace dorlato
 		{
 			ProcessInfo pi = new ProcessInfo();	// out parameter
 
-			return (CreateProcess(sEXE, 
+			bool yResult = CreateProcess(sEXE, 
 				sParam,
 				IntPtr.Zero,	// no wnd handle given
 				IntPtr.Zero,
@@ -1502,7 +1505,11 @@ namespace dorlato
 				IntPtr.Zero,
 				IntPtr.Zero,
 				IntPtr.Zero,
-				pi));
+				pi);
+			// The process runs on; only the handles to it are released.
+			CloseHandle(pi.hProcess);
+			CloseHandle(pi.hThread);
+			return (yResult);
 		}
 
 		private static int TerminationIndex(byte[] buf, int start) 
@@ -1572,7 +1579,11 @@ namespace dorlato
 			// The height 100 is only a start value; DT_CALCRECT makes DrawText grow the rectangle
 			// to fit the wrapped text at the given width.
 			Rectangle		rc = new Rectangle(0, 0, width, 100);
+			IntPtr hFont = fnt.ToHfont();
+			IntPtr hOldFont = SelectObject(dc, hFont);
 			DrawText(dc, text, text.Length, ref rc, DT_CALCRECT | DT_WORDBREAK);
+			SelectObject(dc, hOldFont);
+			DeleteObject(hFont);
 
 			// The device context is released on the normal path; the early returns happen before
 			// it is taken.
@@ -1885,8 +1896,12 @@ namespace dorlato
 				RegistryKey xExtRegKey = xRegistryKey.OpenSubKey(Extension);
 				xExtRegKey.GetValueNames();
 				RegistryKey xExtType = xRegistryKey.OpenSubKey(xExtRegKey.GetValue("").ToString());
+				xExtRegKey.Close();
 
-				string xIconLocation = xExtType.OpenSubKey("DefaultIcon").GetValue("").ToString();
+				RegistryKey xIconKey = xExtType.OpenSubKey("DefaultIcon");
+				xExtType.Close();
+				string xIconLocation = xIconKey.GetValue("").ToString();
+				xIconKey.Close();
 				string[] xIconPath = xIconLocation.Split(',');
 				string sModule = xIconPath[0];
 				if (HiResFactor > 1)
@@ -1915,11 +1930,10 @@ namespace dorlato
 					}
 				}
 
-				// Split never yields null, so a location without a comma makes xIconPath[1] throw
-				// and the method returns null.
-				if (xIconPath[1] == null)
+				// A location without a comma names the module's first icon.
+				if (xIconPath.Length < 2)
 				{
-					xIconPath[1] = "0";
+					xIconPath = new string[] { sModule, "0" };
 				}
 
 

@@ -760,6 +760,12 @@ namespace dorlato
             }
             if (picVisDoor.Image != null)
             {
+                if (gfxClickHint != null)
+                {
+                    gfxClickHint.Dispose();
+                    imgClickBase.Dispose();
+                    picClickHint.Image.Dispose();
+                }
                 imgClickBase = dorlatoUtil.LoadImageRes("clickpoint.bmp");
                 picClickHint.Image = dorlatoUtil.LoadImageRes("clickpoint.bmp");
                 picClickHint.Size = new System.Drawing.Size(imgClickBase.Width, imgClickBase.Height);
@@ -1093,6 +1099,8 @@ namespace dorlato
             Font clickCounterFont = new Font("Tahoma", (float)clkSize, FontStyle.Bold);
             Brush clickCounterBrush = new SolidBrush(Color.FromArgb(0, 0, 0));
             gfxClickHint.DrawString(vkBaseInstance.ClickCount.ToString(), clickCounterFont, clickCounterBrush, cirX, cirY);
+            clickCounterFont.Dispose();
+            clickCounterBrush.Dispose();
             picClickHint.Location = new System.Drawing.Point(picVisDoor.Left + e.X - picClickHint.Image.Width / 2,
                                                     picVisDoor.Top + e.Y - picClickHint.Image.Height / 2);
             picClickHint.BringToFront();

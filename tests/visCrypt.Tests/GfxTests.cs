@@ -32,6 +32,15 @@ namespace visCrypt.Tests
 			frm.Dispose();
 		}
 
+		[Fact]
+		public void ADoubleBufferedPanelCanBeMinimized()
+		{
+			GfxPanel pnl = new GfxPanel(true);
+			pnl.Bounds = new Rectangle(0, 0, 200, 100);
+			pnl.Size = new Size(0, 0);
+			pnl.Dispose();
+		}
+
 		private static void Mouse(GfxPanel pnl, string sHandler, Point pt)
 		{
 			typeof(GfxPanel).GetMethod(sHandler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
