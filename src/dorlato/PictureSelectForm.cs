@@ -109,7 +109,7 @@ namespace dorlato
 			this.Controls.Add(this.barStatus);
 			this.Controls.Add(this.cboCard);
 			this.Controls.Add(this.pnlContent);
-			this.Controls.Add(this.pnlMark);
+			this.pnlContent.Controls.Add(this.pnlMark);
 			this.Controls.Add(this.scrPanel);
 			this.Menu = this.menMain;
 			this.Text = "Select Picture";
@@ -501,7 +501,14 @@ namespace dorlato
 				// On failure the black placeholder is returned with zero size, and the caller
 				// treats it as "Unknown File".
 				iWidth=iHeight=0;
+				gr.Dispose();
 				return xHelp;
+			}
+			finally
+			{
+				brBlack.Dispose();
+				brWhite.Dispose();
+				imgattr.Dispose();
 			}
 		}
 

@@ -157,6 +157,7 @@ namespace dorlato
             if (resStream != null)
             {
                 string literalText = ReadResAsString(resStream);
+                resStream.Close();
 
                 // clear previous
                 gxSection.Clear();
