@@ -432,10 +432,7 @@ namespace dorlato
 			{
 				// The picture fills the full height, so its width is the height times its ratio,
 				// for landscape and portrait sources alike.
-				if (iRawRel>iZoom)
-					iLeft = xPicSize.Height * iRawRel / iZoom;
-				else
-					iLeft = xPicSize.Height * iRawRel / iZoom;
+				iLeft = xPicSize.Height * iRawRel / iZoom;
 				int iStart = (xPicSize.Width - iLeft)/2;
 				// This reduces to iLeft; the rectangle is centred horizontally at width iLeft.
 				int iEnd = xPicSize.Width-(xPicSize.Width-iLeft);
