@@ -90,16 +90,16 @@ namespace visCrypt
 		{
 			DialogResult dlgResult = dorlatoUtil.MsgBox(dorlatoLocalization.Get("FileCryptor", "CancelAction"), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             glCancelEncryption = (dlgResult == DialogResult.Yes);
-            var typeCheck1 = (this.Parent as frmMain);
-            if (typeCheck1 != null)
+            frmMain frmMainParent = this.Parent as frmMain;
+            if (frmMainParent != null)
             {
-                (typeCheck1).glCancelEncryption = (dlgResult == DialogResult.Yes);
+                frmMainParent.glCancelEncryption = (dlgResult == DialogResult.Yes);
                 return;
             }
-            var typeCheck2 = (this.Parent as frmLogin);
-            if (typeCheck2 != null)
+            frmLogin frmLoginParent = this.Parent as frmLogin;
+            if (frmLoginParent != null)
             {
-                (typeCheck2).glCancelEncryption = (dlgResult == DialogResult.Yes);
+                frmLoginParent.glCancelEncryption = (dlgResult == DialogResult.Yes);
             }
 		}
 
@@ -177,11 +177,10 @@ namespace visCrypt
             long clusterSize = 2048;
             long requiredBytes = lFileSize + (clusterSize - lFileSize % clusterSize);
             ulong ulFreeBytesAvailable = 0;
-            string sDirectory = sDir;
 
             ulong ulTotalBytes;
             ulong ulTotalFreeBytes;
-            dorlatoUtil.GetDiskFreeSpaceEx(sDirectory, out ulFreeBytesAvailable, out ulTotalBytes, out ulTotalFreeBytes);
+            dorlatoUtil.GetDiskFreeSpaceEx(sDir, out ulFreeBytesAvailable, out ulTotalBytes, out ulTotalFreeBytes);
 
             if ((long)ulFreeBytesAvailable > requiredBytes)
                 return true;

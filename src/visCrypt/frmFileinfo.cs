@@ -196,7 +196,7 @@ namespace visCrypt
 			this.Controls.Add(this.pnlTop);
 			this.Menu = this.mainMenu1;
 			this.Text = "visCrypt - Dateiinfo";
-			this.Resize += new System.EventHandler(this.frmSettings_Resize);
+			this.Resize += new System.EventHandler(this.frmFileinfo_Resize);
 			this.Load += new System.EventHandler(this.frmFileinfo_Load);
 		}
 
@@ -239,7 +239,7 @@ namespace visCrypt
 		}
 
 
-		private void frmSettings_Resize(object sender, System.EventArgs e)
+		private void frmFileinfo_Resize(object sender, System.EventArgs e)
 		{
 			pnlTop.Width = this.Width;
 			pnlTitle.Width = this.Width;
