@@ -267,7 +267,7 @@ namespace visCrypt
 					// Pauses before the message and after clearing the input delay the next
 					// attempt.
 					Thread.Sleep(500);
-					dorlatoUtil.MsgBox(dorlatoLocalization.Get((object) this, "WrongPassword"));
+					dorlatoUtil.MsgBox(dorlatoLocalization.Get(this, "WrongPassword"));
 					frmMain.AddLogging(dorlatoLocalization.Get("LogUnsuccessfulLogin"));
 					this.myVkPanel.ResetVkBase();
 					this.myVkPanel.ResetLoginPassword();
@@ -302,7 +302,7 @@ namespace visCrypt
 				// asking.
 				if (SettingsFileFound())
 				{
-					DialogResult result = dorlatoUtil.MsgBox(dorlatoLocalization.Get((object) this, "CancelAction"), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+					DialogResult result = dorlatoUtil.MsgBox(dorlatoLocalization.Get(this, "CancelAction"), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 					if (result == DialogResult.Yes)
 					{                                           
 						if (this.myVkPanel.vkMode == vkBase.tVKMode.vkmLogin) 

@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using visCrypt;
-
 namespace visCrypt
 {
 	#region Settings form for basic configuration
@@ -207,9 +205,9 @@ namespace visCrypt
 			this.cboLanguage.Items.Add(dorlato.dorlatoLocalization.Get(this, "SystemSetting"));
 			this.cboLanguage.Items.Add("English");
 			this.cboLanguage.Items.Add("Deutsch");
-			// LanguageRaw is checked for "xx"; otherwise Language is used. Any other code leaves
-			// nothing selected.
-			if (Config.LanguageRaw=="xx")
+			// LanguageRaw is checked for LANGUAGE_SYSTEM; otherwise Language is used. Any other
+			// code leaves nothing selected.
+			if (Config.LanguageRaw==Config.LANGUAGE_SYSTEM)
 				this.cboLanguage.SelectedIndex = 0;
 			else 
 			{
@@ -260,12 +258,11 @@ namespace visCrypt
 			Config.ListFontSize = (int)this.numFontsize.Value;
 			Config.ReencryptTimer = iReencryptTimer;
 
-			string sCurrentLanguage = Config.Language;
 			// An index of -1 (nothing selected) leaves Language unchanged.
 			switch (this.cboLanguage.SelectedIndex)
 			{
 				case 0: 
-					Config.Language = "xx";
+					Config.Language = Config.LANGUAGE_SYSTEM;
 					break;
 				case 1: 
 					Config.Language = "en";
