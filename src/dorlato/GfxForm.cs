@@ -31,7 +31,7 @@ namespace dorlato
         public GfxForm(Bitmap bmpCaptionBackground, Bitmap bmpCloseNormal, Bitmap bmpClosePressed, 
             Color colTransparent, ImageAttributes attrImage, bool yShowCloseButton) : base (false)
         {
-            // Marks the panel as a form so IsTheCurrrentModalForm can recognise it.
+            // Marks the panel as a form so IsTheCurrentModalForm can recognise it.
             gyIsForm = true;
             this.bmpCaptionBackground = bmpCaptionBackground;
             this.attrImage = attrImage;
@@ -132,7 +132,6 @@ namespace dorlato
             Font font = new Font(Font.Name, Font.Size, FontStyle.Bold);
             int left = 5 * gnHiResFactor;
             int top = 1 * gnHiResFactor;
-            float fCaptionHeight = gfx.MeasureString(Text, font).Height;
 
             // The shadow is drawn one pixel lower before the main text so the text appears on top
             // of it.

@@ -118,7 +118,7 @@ namespace dorlato
             get { return gyIsForm; }
         }
 
-        public bool IsTheCurrrentModalForm
+        public bool IsTheCurrentModalForm
         {
             get 
             {
@@ -128,8 +128,8 @@ namespace dorlato
         public bool HandleMouseEvents
         {
             // Only the top modal form, or any panel when no modal form is open, handles pointer
-            // input; the second check in the expression repeats the first.
-            get { return ((frmModal == null) || ((frmModal != null) && (frmModal == this))); }
+            // input.
+            get { return ((frmModal == null) || (frmModal == this)); }
         }
 
         protected override void OnResize(EventArgs e)

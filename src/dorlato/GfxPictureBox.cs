@@ -26,8 +26,8 @@ namespace dorlato
         }
         else
         {
-          rectBounds.Width = img.Width + 2 * gnBorderWidth; ;
-          rectBounds.Height = img.Height + 2 * gnBorderWidth; ;
+          rectBounds.Width = img.Width + 2 * gnBorderWidth;
+          rectBounds.Height = img.Height + 2 * gnBorderWidth;
         }
       }
     }
