@@ -52,11 +52,6 @@ namespace dorlato
 			xKey.SetValue(sName, xValue);
 		}
 
-		public string[] GetValueNames()
-		{
-			return xKey.GetValueNames();
-		}
-
 		public void Close()
 		{
 			xKey.Close();

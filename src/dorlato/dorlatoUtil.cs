@@ -730,14 +730,13 @@ namespace dorlato
 		
 		public static int ExecuteDoc(string sDoc)
 		{
-			string lpFile	= sDoc;
 			// Unicode uses two bytes per char plus a two-byte terminator, so "a.doc" needs 5*2 + 2
 			// = 12 bytes.
-			int nRet		= lpFile.Length * 2 + 2;
+			int nRet		= sDoc.Length * 2 + 2;
 
 			IntPtr ptr		= LocalAlloc(LPTR, nRet);
 
-			byte[] bytes	= System.Text.Encoding.Unicode.GetBytes(lpFile);
+			byte[] bytes	= System.Text.Encoding.Unicode.GetBytes(sDoc);
 			// Only the text bytes are copied; the trailing two bytes stay zero from LPTR and end
 			// the string.
 			Marshal.Copy(bytes, 0, ptr, nRet - 2);
@@ -943,7 +942,6 @@ namespace dorlato
 
 		public static void MsgBoxErr(string msg)
 		{
-			string sAppName = Assembly.GetExecutingAssembly().GetName().Name;
 			MessageBox.Show(msg, 
 				ApplicationName, 
 				MessageBoxButtons.OK, 
@@ -1894,7 +1892,6 @@ namespace dorlato
 				// Get the Extensions assoiciated icon
 				RegistryKey xRegistryKey = Registry.ClassesRoot;
 				RegistryKey xExtRegKey = xRegistryKey.OpenSubKey(Extension);
-				xExtRegKey.GetValueNames();
 				RegistryKey xExtType = xRegistryKey.OpenSubKey(xExtRegKey.GetValue("").ToString());
 				xExtRegKey.Close();
 
