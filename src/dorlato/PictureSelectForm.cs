@@ -434,9 +434,7 @@ namespace dorlato
 				// for landscape and portrait sources alike.
 				iLeft = xPicSize.Height * iRawRel / iZoom;
 				int iStart = (xPicSize.Width - iLeft)/2;
-				// This reduces to iLeft; the rectangle is centred horizontally at width iLeft.
-				int iEnd = xPicSize.Width-(xPicSize.Width-iLeft);
-				return new Rectangle(iStart, 0, iEnd, xPicSize.Height);
+				return new Rectangle(iStart, 0, iLeft, xPicSize.Height);
 			}
 
 			// Source is more high => leave some space on top
@@ -447,9 +445,7 @@ namespace dorlato
 				else
 					iTop = xPicSize.Height * iRawRel / iZoom;
 				int iStart = (xPicSize.Height - iTop)/2;
-				// Reduces to iTop; the rectangle is centred vertically at height iTop.
-				int iEnd = xPicSize.Height-(xPicSize.Height-iTop);
-				return new Rectangle(0, iStart, xPicSize.Width, iEnd);
+				return new Rectangle(0, iStart, xPicSize.Width, iTop);
 			}
 		}
 

@@ -65,7 +65,7 @@ namespace dorlato
         private ButtonEx btnClear;
         private ButtonEx btnEnter;
 
-        private Random RandGen2;
+        private Random RandGen;
 
         #endregion
         #region constructors
@@ -76,7 +76,7 @@ namespace dorlato
             gsSoundFilename = sSoundFilename;
 
             this.InitComponents();
-            this.RandGen2 = new System.Random((int)DateTime.Now.Ticks);
+            this.RandGen = new System.Random((int)DateTime.Now.Ticks);
             MakeNewCryptPassword();
             MakeNewIdentifier();
             dorlatoLocalization.LocalizeObject(this);
@@ -136,7 +136,7 @@ namespace dorlato
             xVKInfo.nIdentifier = 0;
             for (i = 0; i < 4; i++)
             {
-                xVKInfo.nIdentifier = xVKInfo.nIdentifier + (((RandGen2.Next(123456789) % 255)) << (i * 8));
+                xVKInfo.nIdentifier = xVKInfo.nIdentifier + (((RandGen.Next(123456789) % 255)) << (i * 8));
             }
 
         }
@@ -255,17 +255,17 @@ namespace dorlato
 		 * ***/
         private void InitButtons()
         {
-            int a = dorlatoUtil.HiResFactor;
+            int nFactor = dorlatoUtil.HiResFactor;
             int yTop = this.Height / 20;
-            int width = 32 * a;
-            int height = 32 * a;
-            int xSpace = 2 * a;
-            int ySpace = 2 * a;
+            int width = 32 * nFactor;
+            int height = 32 * nFactor;
+            int xSpace = 2 * nFactor;
+            int ySpace = 2 * nFactor;
             System.Drawing.Color backcol = new Button().BackColor;
             int lowX;
             int highY;
             lowX = this.Width / 2 - (width + xSpace) * 2;
-            highY = yTop + ((32 + 8) * a + ySpace);
+            highY = yTop + ((32 + 8) * nFactor + ySpace);
             btnOne = new ButtonEx(new Rectangle(lowX, highY, width, height),
                                                 backcol,
                                                 "button_pad_1.png", "1");
@@ -684,7 +684,6 @@ namespace dorlato
                 this.lVisDoorSize = brd.ReadInt64();
                 if (this.lVisDoorSize > 0)
                 {
-                    this.abVisDoorStream = new byte[lVisDoorSize];
                     this.abVisDoorStream = brd.ReadBytes((int)lVisDoorSize);
                 }
             }

@@ -552,7 +552,7 @@ namespace visCrypt
 			gr.DrawEllipse(pen, 
 				(picCircle.Width)/2 - (nVal/2),
 				(picCircle.Height)/2 - (nVal/2),
-				nVal-2+1, nVal-2+1);
+				nVal-1, nVal-1);
 			gr.DrawEllipse(pen, 
 				(picCircle.Width)/2 - (nVal/2),
 				(picCircle.Height)/2 - (nVal/2),
