@@ -130,7 +130,7 @@ namespace visCrypt
             0,
             0,
             0});
-			this.numFontsize.ValueChanged += new System.EventHandler(this.numCellSize_ValueChanged);
+			this.numFontsize.ValueChanged += new System.EventHandler(this.numFontsize_ValueChanged);
 			// 
 			// pnlTop
 			// 
@@ -287,7 +287,7 @@ namespace visCrypt
 		}
 		#endregion
 
-		private void numCellSize_ValueChanged(object sender, EventArgs e)
+		private void numFontsize_ValueChanged(object sender, EventArgs e)
 		{
 		}
 	}
